@@ -36,8 +36,8 @@ namespace Valritix.Auto
                 // A writer shares only Read, so a second writer fails to open and gets null;
                 // readers share ReadWrite so several readers can coexist with each other.
                 FileStream fileStream = accessType == ControllerAccessType.Write ?
-                        File.Open(desPath, FileMode.OpenOrCreate, fileAccess, FileShare.Read)
-                        : File.Open(desPath, FileMode.OpenOrCreate, fileAccess, FileShare.ReadWrite);
+                        System.IO.File.Open(desPath, FileMode.OpenOrCreate, fileAccess, FileShare.Read)
+                        : System.IO.File.Open(desPath, FileMode.OpenOrCreate, fileAccess, FileShare.ReadWrite);
                 if (accessType == ControllerAccessType.Write)
                 {
                     var str = "begin using:" + ownerName + Environment.NewLine;

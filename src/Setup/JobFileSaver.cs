@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Runtime.Serialization;
-using Valritix.Auto.Error;
 using Valritix.File.Extension;
 using Valritix.Generel.Parser;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Valritix.Auto.Logger.Orz;
 using Valritix.IOC;
 
 namespace Valritix.Auto.Setup
@@ -47,7 +46,7 @@ namespace Valritix.Auto.Setup
                 Flag = flag,
                 Tree = Tree,
                 Container = Container,
-                SettingType = GetSettingTypeOfJob(typeof(T))
+                SettingType = JobHelper.GetSettingTypeOfJob(typeof(T))
             };
             Tree.Add(flag, result);
 
@@ -58,38 +57,6 @@ namespace Valritix.Auto.Setup
             resultJobHandler?.Invoke(result);
 
             return this;
-        }
-
-        /// <summary>
-        /// 获取Job类型里定义的TSetting
-        /// </summary>
-        /// <param name="type"></param>
-        /// <returns></returns>
-        private Type GetSettingTypeOfJob(Type type)
-        {
-            // Walks up the base types to the first closed Job<,> and returns its first type
-            // argument; a job not derived from Job<,> gets a null SettingType.
-            while (type != typeof(object))
-            {
-                if (type.IsGenericType)
-                {
-                    if (type.GetGenericTypeDefinition() == typeof(Job<,>))
-                    {
-                        return type.GetGenericArguments()[0];
-                    }
-                    else
-                    {
-                        type = type.BaseType;
-                        continue;
-                    }
-                }
-                else
-                {
-                    type = type.BaseType;
-                    continue;
-                }
-            }
-            return null;
         }
     }
 }
