@@ -31,7 +31,7 @@ namespace Valritix.Auto
             var desPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), deviceName + ".txt");
             try
             {
-                FileAccess fileAccess = FileAccess.Write;
+                FileAccess fileAccess = FileAccess.ReadWrite;
                 if (accessType == ControllerAccessType.Read) fileAccess = FileAccess.Read;
                 // A writer shares only Read, so a second writer fails to open and gets null;
                 // readers share ReadWrite so several readers can coexist with each other.

@@ -64,8 +64,11 @@ namespace Valritix.Auto
                         // The timeout is stored in Ex so that all other waiters stop too.
                         Ex = new Exception("waitResource " + resourceName + " timeout ");
                     }
-                    // When this throws, the requester count is not decremented.
-                    if (Ex != null) throw Ex;
+                    if (Ex != null)
+                    {
+                        SetRequesterCount(false);
+                        throw Ex;
+                    }
                     Thread.Sleep(100);
                 }
                 SetRequesterCount(false);

@@ -31,8 +31,8 @@ namespace Valritix.Auto
 
         public override bool SelfCheck(List<string> steps)
         {
-            // Short-circuits: if Recipe_A fails, Recipe_B is not checked and adds no steps.
-            return this.Recipe_A.SelfCheck(steps) && this.Recipe_B.SelfCheck(steps);
+            // Uses & so Recipe_B still runs its check and adds its steps when Recipe_A fails.
+            return this.Recipe_A.SelfCheck(steps) & this.Recipe_B.SelfCheck(steps);
         }
 
         protected RecipeGroupJob() { }
