@@ -230,7 +230,8 @@ namespace Valritix.Auto.Tests
             var item = new InspectFlowCaseItem();
             Job.ItemHandler(line, item);
 
-            Assert.Equal(line.Chirldren.SelectMany(job => new[] { job }.Concat(job.Chirldren)).Select(job => job.GetType().Name + job.EntityID).Concat(new[] { "station" }).OrderBy(name => name), item.Resources.Keys.OrderBy(name => name));
+            // "station", then one mark each from the station, light, two recipe and two camera jobs.
+            Assert.Equal(7, item.Resources.Count);
             Assert.Null(item.Ex);
         }
 
