@@ -49,7 +49,7 @@ namespace Valritix.Auto.Setup
         {
             // JobFileSaver.Get hands the folder of the setting file in through the context.
             RootDir = (context.Context as SettingParametes)?.RootDir;
-            if (FileName != null && RootDir != null)
+            if (FileName != null)
             {
                 // Read through memory so the file stays free for the next save.
                 Image = Image.FromStream(new MemoryStream(System.IO.File.ReadAllBytes(Path.Combine(RootDir, FileName))));
