@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Valritix.Auto;
 using Valritix.Auto.Exceptions;
@@ -34,7 +35,11 @@ namespace Valritix.Auto
                 throw new ArgumentNullException(nameof(hOwner));
             }
 
-            var writeDeviceAttr = Attribute.GetCustomAttribute(targetMethod, typeof(DeviceWriteMethodAttribute));
+            // A marked property holds the attribute itself, not its setter, so the setter's
+            // property is checked too.
+            var writeDeviceAttr = Attribute.GetCustomAttribute(targetMethod, typeof(DeviceWriteMethodAttribute))
+                ?? targetMethod.DeclaringType.GetProperties().Where(p => p.SetMethod == targetMethod)
+                    .Select(p => Attribute.GetCustomAttribute(p, typeof(DeviceWriteMethodAttribute))).FirstOrDefault();
             // Read-only owners get a temporary write lock for one marked call; it is released when
             // the using block ends, even if the call throws.
             if (writeDeviceAttr != null && !hOwner.HasAuthorityFor(ControllerAccessType.Write))

@@ -11,6 +11,9 @@ namespace Valritix.Auto.Tests
 
         [DeviceWriteMethod]
         void SetExposure(int value);
+
+        [DeviceWriteMethod]
+        int Gain { get; set; }
     }
 
     // Each test claims a device type of its own, since a claim is kept per device type.
@@ -21,6 +24,8 @@ namespace Valritix.Auto.Tests
         public int Grab() => 7;
 
         public void SetExposure(int value) => Exposure = value;
+
+        public int Gain { get; set; }
     }
 
     public class Stage : Camera { }
@@ -66,6 +71,7 @@ namespace Valritix.Auto.Tests
             using (var reader = DeviceFactory.CreateDevice<ICamera>(stage, this, ControllerAccessType.Read))
             {
                 Assert.Throws<AccessDeclinedException>(() => reader.SetExposure(6));
+                Assert.Throws<AccessDeclinedException>(() => reader.Gain = 6);
                 Assert.Equal(7, reader.Grab());
             }
             Assert.Equal(5, stage.Exposure);
