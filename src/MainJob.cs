@@ -37,7 +37,9 @@ namespace Valritix.Auto
             get
             {
                 // Builds the setup job once per setup Id, in its own child container, and
-                // registers that container under the same key for later disposal.
+                // registers that container under the same key for later disposal. The lock keeps
+                // two first calls from both running the factory and adding the key.
+                lock (RootContainers)
                 return _Chirldren.GetOrAdd(SetupEntity.Id.ToString(), key =>
                 {
                     var container = RootContainers[SetupEntity.JobType].CreateChildContainer();
@@ -94,6 +96,7 @@ namespace Valritix.Auto
 
         public Job GetRecipeJob(string entityId)
         {
+            lock (RootContainers)
             return this._Chirldren.GetOrAdd(entityId, key =>
             {
                 // The entity Id must be a key of Recipes, otherwise a KeyNotFoundException is
