@@ -37,8 +37,8 @@ namespace Valritix.Auto
             get
             {
                 // Builds the setup job once per setup Id, in its own child container, and
-                // registers that container under the same key for later disposal. The lock keeps
-                // two first calls from both running the factory and adding the key.
+                // registers that container under the same key for later disposal.
+                // The lock keeps two first calls from both running the factory and adding the key.
                 lock (RootContainers)
                 return _Chirldren.GetOrAdd(SetupEntity.Id.ToString(), key =>
                 {
