@@ -181,7 +181,6 @@ namespace Valritix.Auto
         /// </summary>
         public Job()
         {
-            Type setting = typeof(TSetting);
             bool flag_setupSetting = typeof(TSetting).GetInterfaces().Any(t => t == typeof(ISetupSetting));
             bool flag_recipeSetting = typeof(TSetting).GetInterfaces().Any(t => t == typeof(IRecipeSetting));
             if (flag_setupSetting & flag_recipeSetting)
