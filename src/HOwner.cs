@@ -41,16 +41,16 @@ namespace Valritix.Auto
                     // rest, e.g. a 5000100 byte file loses its first 100 bytes.
                     if (DeviceFile.Length > MAXSIZE)
                     {
-                        byte[] buffer2 = new byte[MAXSIZE];
+                        byte[] tail = new byte[MAXSIZE];
                         DeviceFile.Seek(DeviceFile.Length - MAXSIZE, SeekOrigin.Begin);
                         int read = 0;
                         int count;
                         // Read can return fewer bytes than asked, so it loops until the buffer is
                         // full or the file ends.
-                        while (read < MAXSIZE && (count = DeviceFile.Read(buffer2, read, MAXSIZE - read)) > 0)
+                        while (read < MAXSIZE && (count = DeviceFile.Read(tail, read, MAXSIZE - read)) > 0)
                             read += count;
                         DeviceFile.Seek(0, SeekOrigin.Begin);
-                        DeviceFile.Write(buffer2, 0, read);
+                        DeviceFile.Write(tail, 0, read);
                         DeviceFile.SetLength(read);
                     }
                 }
